@@ -36,11 +36,11 @@ internal class Updater {
         for (int i = 0; i < files.Count; i++) {
             // Pause cancels the token; the files done so far pass their check on the next run.
             token.ThrowIfCancellationRequested();
-            string path = (string)files[i]["path"], hash = (string)files[i]["sha256"];
+            string path = (string)files[i]["path"], hash = ((string)files[i]["sha256"]).ToLowerInvariant();
             string step = " " + path + " (" + (i + 1) + " из " + files.Count + ")";
             string target = Path.Combine(folder, path.Replace('/', Path.DirectorySeparatorChar));
             show("Проверяю" + step, i * 100 / files.Count);
-            if (File.Exists(target) && Hash(target) == hash.ToLowerInvariant()) continue;
+            if (File.Exists(target) && Hash(target) == hash) continue;
             show("Скачиваю" + step, i * 100 / files.Count);
             Download(new Uri(address, files[i].ContainsKey("url") ? (string)files[i]["url"] : path), target, path, hash);
         }
@@ -59,7 +59,7 @@ internal class Updater {
                 var buffer = new byte[81920]; int read;
                 while ((read = input.Read(buffer, 0, buffer.Length)) > 0) { token.ThrowIfCancellationRequested(); output.Write(buffer, 0, read); }
             }
-            if (Hash(temporary) != hash.ToLowerInvariant()) throw new InvalidDataException("Файл " + path + " скачан с ошибкой: контрольная сумма не совпадает. Попробуй обновить позже.");
+            if (Hash(temporary) != hash) throw new InvalidDataException("Файл " + path + " скачан с ошибкой: контрольная сумма не совпадает. Попробуй обновить позже.");
             if (File.Exists(target)) File.Replace(temporary, target, null); else File.Move(temporary, target);
         } finally { if (File.Exists(temporary)) File.Delete(temporary); }
     }
