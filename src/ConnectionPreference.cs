@@ -5,7 +5,7 @@ using System.Text;
 // Launcher-owned connection choice.
 public static class ConnectionPreference {
     public static string DefaultPath {
-        get { return Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "DalneTro", "connection-choice.txt"); }
+        get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DalneTro", "connection-choice.txt"); }
     }
 
     public static bool ReadLocal(string file) {
@@ -18,7 +18,7 @@ public static class ConnectionPreference {
     public static void Save(string file, bool local) {
         Directory.CreateDirectory(Path.GetDirectoryName(file));
         // A unique temporary name keeps overlapping saves from writing to the same file.
-        string temporary = file + "." + System.Guid.NewGuid().ToString("N") + ".tmp";
+        string temporary = file + "." + Guid.NewGuid().ToString("N") + ".tmp";
         try {
             File.WriteAllText(temporary, local ? "local" : "internet", new UTF8Encoding(false));
             // Writing to a temporary file first means a failed write never leaves a half-written
