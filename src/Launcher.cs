@@ -167,8 +167,7 @@ internal class Launcher : Form {
     private void ShowError(Exception e) {
         state.Text = "Не удалось завершить"; info.ForeColor = Color.FromArgb(255, 195, 168);
         // Declining Windows' launch request is not an application failure.
-        info.Text = e is System.ComponentModel.Win32Exception
-            && ((System.ComponentModel.Win32Exception)e).NativeErrorCode == 1223
+        info.Text = e is System.ComponentModel.Win32Exception refusal && refusal.NativeErrorCode == 1223
             ? "Windows отменила запуск. Нажми «Играть» и подтверди запрос на запуск L2.exe." : e.Message;
     }
 
