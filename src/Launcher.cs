@@ -15,7 +15,7 @@ internal class Launcher : Form {
     private readonly Label info = new Label();
     private readonly Label pathLabel = new Label();
     private readonly Label modeLabel = new Label();
-    private readonly Button play, update, settingsButton, choose, stop;
+    private readonly Button play, update, settingsButton, choose, pause;
     private readonly ComboBox network = new ComboBox();
     private readonly Panel settingsPanel = new Card();
     private readonly ProgressBar progress = new ProgressBar();
@@ -61,7 +61,7 @@ internal class Launcher : Form {
         AddLabel(playCard, "Запуск установленной Lineage II High Five\nна сервере dalnetro.example.\nНажми ещё раз для второго окна.", 16, 68, 346, 72, 10f, FontStyle.Regular, muted);
         update = MakeButton("Проверить обновления", 16, 14, 224, 42, false, updateCard);
         AddLabel(updateCard, "Скачает обновления и восстановит\nповреждённые файлы. Перед проверкой\nзакрой игру.", 16, 68, 354, 72, 10f, FontStyle.Regular, muted);
-        stop = MakeButton("Пауза", 256, 14, 112, 42, false, updateCard); stop.Visible = false;
+        pause = MakeButton("Пауза", 256, 14, 112, 42, false, updateCard); pause.Visible = false;
         var help = new Label {
             Text = "Обновляй после объявления о новом патче. Перед каждым входом обновление не требуется.", Left = 32, Top = 561, Width = 776, Height = 24,
             Font = new Font("Segoe UI", 9), ForeColor = muted };
@@ -118,7 +118,7 @@ internal class Launcher : Form {
         play.Click += async delegate { try { await Work(false); } catch (Exception ex) { ShowError(ex); } };
         update.Click += async delegate { try { await Work(true); } catch (Exception ex) { ShowError(ex); } };
         // This is null outside Work, when there is nothing to pause.
-        stop.Click += delegate { if (cancellation != null) cancellation.Cancel(); };
+        pause.Click += delegate { if (cancellation != null) cancellation.Cancel(); };
         // Closing during an operation is refused and the operation is cancelled instead. The user
         // has to close again once it finishes.
         FormClosing += delegate(object sender, FormClosingEventArgs e) {
@@ -175,7 +175,7 @@ internal class Launcher : Form {
         // Guards against a second click starting overlapping work. Clicks arrive on the UI thread,
         // so a plain flag is enough.
         if (busy) return; busy = true;
-        play.Enabled = update.Enabled = network.Enabled = choose.Enabled = false; stop.Visible = updating;
+        play.Enabled = update.Enabled = network.Enabled = choose.Enabled = false; pause.Visible = updating;
         cancellation = new CancellationTokenSource();
         // Folder and mode are captured once, so the run uses the choices made at its start.
         string target = folder;
@@ -199,7 +199,7 @@ internal class Launcher : Form {
         } catch (OperationCanceledException) {
             state.Text = "Загрузка на паузе"; info.Text = "Нажми «Проверить обновления», чтобы продолжить.";
         } catch (Exception e) { ShowError(e); } finally {
-            busy = false; play.Enabled = update.Enabled = network.Enabled = choose.Enabled = true; stop.Visible = false;
+            busy = false; play.Enabled = update.Enabled = network.Enabled = choose.Enabled = true; pause.Visible = false;
             // Reset to null so Pause and FormClosing see that nothing is running.
             cancellation.Dispose(); cancellation = null;
         }
